@@ -1,5 +1,4 @@
 using Callevel.dal.Repositories.members;
-using Callevel.dal.Repositories.system;
 using Project.Repositories.auxCode;
 using Project.Repositories.MobileApp;
 using Project.Repositories.UmbracoRep;

@@ -7,9 +7,6 @@
  * OutrosContactos copies phones, e-mails and links from another fixed content node, and both
  * classes do all their work in their constructors.
  */
-using BaseProject.Models.ResultModels.apis;
-using Core.Exceptions;
-using Callevel.dal.Repositories.pages;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -25,7 +22,6 @@ using System.Data;
 using static Umbraco.Core.Constants;
 using static Project.Repositories.UmbracoRep.UmbracoRepository;
 using System.Web.UI;
-using BaseProject.Models.Enums;
 
 namespace BaseProject.Controllers
 {

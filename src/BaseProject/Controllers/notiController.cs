@@ -8,17 +8,13 @@ using Umbraco.Web;
 using Umbraco.Web.WebApi;
 using Project.Repositories.UmbracoRep;
 using System.Web.Http.Cors;
-using Umbraco.Core.Persistence.Querying;
 using Callevel.dal.Repositories.members;
 using Umbraco.Core.Models;
-using Umbraco.Web.PublishedModels;
 using Umbraco.Core.Models.PublishedContent;
 using Umbraco.Core.Services;
-using BaseProject.Repository;
 using BelvaRio;
 using Project.Repositories.auxCode;
 using System.Net.Http.Formatting;
-using Umbraco.Core.PropertyEditors;
 
 namespace BaseProject.Controllers
 {

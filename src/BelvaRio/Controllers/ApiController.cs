@@ -2,11 +2,9 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
 using Umbraco.Web.Mvc;
-using BelvaRio.Models;
 using System.Net.Http;
 using Umbraco.Core;
 using Newtonsoft.Json;
-using Umbraco.Core.Logging;
 
 namespace BelvaRio.Controllers
 {

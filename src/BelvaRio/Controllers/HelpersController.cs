@@ -14,8 +14,6 @@ using System.Text;
 using System.Web;
 using System.Web.Mvc;
 using Umbraco.Core.Models;
-using Umbraco.Core.Models.Entities;
-using Umbraco.Core.Models.Membership;
 using Umbraco.Core.Models.PublishedContent;
 using Umbraco.Web;
 using Umbraco.Web.Mvc;
@@ -191,7 +189,7 @@ namespace BelvaRio.Controllers
                     for (int i = 0; i < _arr.Length; i++)
                     {
                         to_save += UmbracoRepository.GetNodeById_GuidUdi(Convert.ToInt32(_arr[i].Trim())) + ",";
-                        IMember enc_educacao_member = membersRep.GetById(Convert.ToInt32(_arr[i].Trim()));
+                        IMember enc_educacao_member = membersRep.GetById(UmbracoRepository.GetNodeByIdIPublishedContent(Convert.ToInt32(_arr[i].Trim())).Value<IPublishedContent>("encarregadoDeEducacao").Id);
                         string encarregado_de_educacao = enc_educacao_member.Name;
                         string encarregado_de_educacao_email = enc_educacao_member.Email;
                         objEmail.Nova_Notificacao(encarregado_de_educacao, encarregado_de_educacao_email, fd.titulo);
@@ -200,7 +198,7 @@ namespace BelvaRio.Controllers
                 } else
                 {
                     to_save = UmbracoRepository.GetNodeById_GuidUdi(Convert.ToInt32(_utentes)).ToString();
-                    IMember enc_educacao_member = membersRep.GetById(Convert.ToInt32(_utentes));
+                    IMember enc_educacao_member = membersRep.GetById(UmbracoRepository.GetNodeByIdIPublishedContent(Convert.ToInt32(_utentes)).Value<IPublishedContent>("encarregadoDeEducacao").Id);
                     string encarregado_de_educacao = enc_educacao_member.Name;
                     string encarregado_de_educacao_email = enc_educacao_member.Email;
                     objEmail.Nova_Notificacao(encarregado_de_educacao, encarregado_de_educacao_email, fd.titulo);

@@ -2,7 +2,6 @@ using System.Web.Security;
 using Umbraco.Core.Composing;
 using Umbraco.Core.Models;
 using Umbraco.Core.Services;
-using Umbraco.Core.Security;
 
 namespace Project.Models.Users
 {

@@ -1,6 +1,5 @@
 using Callevel.dal.Repositories.members;
 using Project.Repositories.auxCode;
-using Project.Repositories.members;
 using Project.Repositories.MobileApp;
 using System;
 using System.Collections.Generic;
@@ -13,10 +12,6 @@ using Umbraco.Web.Composing;
 using Umbraco.Core.Services;
 using Umbraco.Core.Models;
 using Umbraco.Core;
-using Umbraco.Web.Models;
-using Umbraco.Core.Configuration;
-using Umbraco.Web.Routing;
-using Umbraco.Web.Security;
 using static Umbraco.Core.Constants;
 
 

@@ -19,8 +19,8 @@ namespace Project.Repositories.auxCode
         {
             if (str.Contains("#"))
             {
-                return str.Replace(" #1", "").Replace(" #2", "").Replace(" #3", "").Replace(" #4", "").Replace(" #5", "").Replace(" #6", "").Replace(" #7", "")
-                    .Replace(" #8", "").Replace(" #9", "").Replace(" #10", "").ToString();
+                return str.Replace(" #10", "").Replace(" #1", "").Replace(" #2", "").Replace(" #3", "").Replace(" #4", "").Replace(" #5", "").Replace(" #6", "").Replace(" #7", "")
+                    .Replace(" #8", "").Replace(" #9", "").ToString();
             }
 
             return str;
@@ -69,7 +69,7 @@ namespace Project.Repositories.auxCode
 
         public static string GetCurrencySymbol(string code)
         {
-            var cultureList = CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures);
+            var cultureList = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
 
             var result = (from culture in cultureList
                           where culture.Name.Length > 0 && !culture.IsNeutralCulture
@@ -145,7 +145,7 @@ namespace Project.Repositories.auxCode
 
         public static RegionInfo GetCurrency(string code)
         {
-            var cultureList = CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures);
+            var cultureList = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
 
             var result = (from culture in cultureList
                           where culture.Name.Length > 0 && !culture.IsNeutralCulture
@@ -167,7 +167,7 @@ namespace Project.Repositories.auxCode
         /// <returns>RegionInfo - contains DisplayName, EnglishName, ISOCurrencySymbol</returns>
         public static RegionInfo GetCurrencyByIsoCode(string code)
         {
-            var cultureList = CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures);
+            var cultureList = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
 
             var result = (from culture in cultureList
                           where culture.Name.Length > 0 && !culture.IsNeutralCulture
@@ -184,7 +184,7 @@ namespace Project.Repositories.auxCode
 
         public static List<string> GetCurrencySymbolList()
         {
-            var cultureList = CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures);
+            var cultureList = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
 
             List<string> result = (from culture in cultureList
                                    where culture.Name.Length > 0 && !culture.IsNeutralCulture

@@ -7,7 +7,6 @@ using Umbraco.Web;
 using Umbraco.Core.Services;
 using Umbraco.Core.Models;
 using Umbraco.Core.Composing;
-using Umbraco.Web.Security;
 using Project.Repositories.auxCode;
 using Project.Repositories.UmbracoRep;
 using BelvaRio;
