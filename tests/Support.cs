@@ -68,6 +68,24 @@ namespace Site.Tests
         public static void Start() { }
     }
 
+    /// <summary>The AdcEntities database, emptied once per run: the stand-in's members start anew each run.</summary>
+    static class Database
+    {
+        static Database()
+        {
+            using (var ctx = new BelvaRio.AdcEntities())
+            {
+                ctx.tblChatsMensagens.RemoveRange(ctx.tblChatsMensagens);
+                ctx.tblChats.RemoveRange(ctx.tblChats);
+                ctx.tblNotificacoesLidas.RemoveRange(ctx.tblNotificacoesLidas);
+                ctx.tblUsersFoto.RemoveRange(ctx.tblUsersFoto);
+                ctx.SaveChanges();
+            }
+        }
+
+        public static void Start() { }
+    }
+
     /// <summary>A request as the back office's upload form posts it: form fields and one file.</summary>
     class FormRequest : HttpContextBase
     {
