@@ -9,7 +9,7 @@ sock=$dir/mariadb.sock
 case "${1:-}" in
 start)
   mkdir -p "$dir"
-  [ -d "$dir/data" ] || mariadb-install-db --user=root --datadir="$dir/data" --auth-root-authentication-method=normal --skip-test-db > "$dir/install.log"
+  [ -d "$dir/data" ] || mariadb-install-db --user=root --datadir="$dir/data" --auth-root-authentication-method=normal --skip-test-db > "$dir/install.log" 2>&1
   mariadbd --no-defaults --user=root --datadir="$dir/data" --bind-address=127.0.0.1 --port=3307 \
     --socket="$sock" --pid-file="$dir/mariadb.pid" > "$dir/mariadb.log" 2>&1 &
   for _ in $(seq 60); do mariadb-admin --socket="$sock" -uroot ping > /dev/null 2>&1 && break; sleep 0.5; done
