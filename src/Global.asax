@@ -1,0 +1,1 @@
+<%@ Application Inherits="SyroRex.Global" Language="C#" %>
