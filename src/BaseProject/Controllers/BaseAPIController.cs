@@ -5,7 +5,8 @@
  * whose linked utentes have that member as encarregadoDeEducacao. For each one it keeps, it asks
  * NotificacaoLida, which queries the AdcEntities database, whether the member has read it.
  * OutrosContactos copies phones, e-mails and links from another fixed content node, and both
- * classes do all their work in their constructors.
+ * classes do all their work in their constructors. BaseAPIController serves them, with the profile,
+ * news and chats, to the guardians' mobile app at /umbraco/api/BaseAPI/{action}.
  */
 using Newtonsoft.Json;
 using System;
@@ -22,6 +23,9 @@ using System.Data;
 using static Umbraco.Core.Constants;
 using static Project.Repositories.UmbracoRep.UmbracoRepository;
 using System.Web.UI;
+using BelvaRio;
+using Project.Repositories.MobileApp;
+using Umbraco.Web.WebApi;
 
 namespace BaseProject.Controllers
 {
@@ -167,6 +171,55 @@ namespace BaseProject.Controllers
             website = configs.Value<string>("website");
             facebook = configs.Value<string>("facebook");
             instagram = configs.Value<string>("instagram");
+        }
+    }
+
+    /// <summary>
+    /// The mobile app's API. Actions named Get... answer GET, the others POST; {id} is the device id.
+    /// </summary>
+    public class BaseAPIController : UmbracoApiController
+    {
+        /// <summary>The password comes encrypted with AuxFunctions.Encrypt; a valid login stores the device id.</summary>
+        public IHttpActionResult Login(LoginItem item)
+        {
+            if (!UsersRepository.MobileUserValidate(item.UserName, item.Password, item.DeviceID))
+                return Unauthorized();
+            return Ok(new Utilizador().UtilizadorNew(item.DeviceID, item.UserName));
+        }
+
+        public Utilizador GetPerfil(string id = null, string username = null) => new Utilizador().UtilizadorNew(id, username);
+
+        public void Logout(LogoutItem item) => new Utilizador().Logout(item.UserName);
+
+        public List<Notificacao> GetNotificacoes(string id) => new Notificacoes(id).List;
+
+        public void NotificacaoLida(NotificacaoControlo n)
+        {
+            using (var ctx = new AdcEntities())
+            {
+                ctx.tblNotificacoesLidas.Add(new tblNotificacoesLidas { notificacaoId = n.notificacaoId, memberId = n.memberId, createdDate = DateTime.Now });
+                ctx.SaveChanges();
+            }
+        }
+
+        public OutrosContactos GetContactos() => new OutrosContactos();
+
+        public List<Noticia> GetNoticias() => new Noticias().List;
+
+        public List<Chat> GetChats(string id) => new Chats(id, null).List;
+
+        /// <summary>The guardian's message to the physio named fisioterapeuta_nome; answers the device's chats.</summary>
+        public List<Chat> ChatMensagem(Chat_Mensagem_Post m)
+        {
+            int fisio_id = GetChildrenByParentId(1279).First(x => x.Name == m.fisioterapeuta_nome).Id;
+            using (var ctx = new AdcEntities())
+            {
+                tblChats chat = ctx.tblChats.FirstOrDefault(x => x.enc_educacao_id == m.memberId && x.fisio_id == fisio_id)
+                    ?? ctx.tblChats.Add(new tblChats { date_created = DateTime.Now, enc_educacao_id = m.memberId, fisio_id = fisio_id });
+                ctx.tblChatsMensagens.Add(new tblChatsMensagens { tblChats = chat, date_created = DateTime.Now, enc_educacao_from_member_id = m.memberId, fisio_to_id = fisio_id, mensagem = m.mensagem });
+                ctx.SaveChanges();
+            }
+            return new Chats(m.dispositivoId, null).List;
         }
     }
 }
