@@ -82,7 +82,7 @@ namespace Umbraco.Core
         public string Email { get; set; }
         public string Kind, TypeAlias, TemplateAlias = "", PasswordHash, PublishedName;
         public int ParentId = -1, SortOrder;
-        public DateTime CreateDate = DateTime.Now;
+        public DateTime CreateDate = DateTime.Now, LastActivity = DateTime.MinValue;
         public List<string> Groups = new List<string>();
         public Dictionary<string, string> Values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         /// <summary>What SaveAndPublish last published; null while never published.</summary>

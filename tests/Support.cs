@@ -68,6 +68,22 @@ namespace Site.Tests
         public static void Start() { }
     }
 
+    /// <summary>
+    /// Marks this domain as Mono's hosted ASP.NET application at the tests' folder, so that System.Web
+    /// (Membership, Roles, forms authentication) reads Web.config there, a copy of App.config.
+    /// </summary>
+    static class Hosting
+    {
+        static Hosting()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            AppDomain.CurrentDomain.SetData(".:!MonoAspNetHostedApp!:.", "yes");
+            AppDomain.CurrentDomain.SetData(".appPath", dir);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+        }
+        public static void Start() { }
+    }
+
     /// <summary>The AdcEntities database, emptied once per run: the stand-in's members start anew each run.</summary>
     static class Database
     {
