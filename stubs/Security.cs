@@ -13,11 +13,9 @@ namespace Umbraco.Web.Security
 {
     public class MemberMembershipProvider : MembershipProvider
     {
-        static Entity Find(string username) => Store.Members().FirstOrDefault(m => string.Equals(m.Username, username, StringComparison.OrdinalIgnoreCase));
-
         public override bool ValidateUser(string username, string password)
         {
-            Entity member = Find(username);
+            var member = (Entity)Core.Composing.Current.Services.MemberService.GetByUsername(username);
             if (member?.PasswordHash == null || member.PasswordHash != Store.Hash(member, password)) return false;
             member.LastActivity = DateTime.Now;
             return true;
@@ -63,7 +61,7 @@ namespace Umbraco.Web.Security
     public class MemberRoleProvider : RoleProvider
     {
         public override string[] GetRolesForUser(string username) =>
-            Store.Members().FirstOrDefault(m => string.Equals(m.Username, username, StringComparison.OrdinalIgnoreCase))?.Groups.ToArray() ?? new string[0];
+            ((Entity)Core.Composing.Current.Services.MemberService.GetByUsername(username))?.Groups.ToArray() ?? new string[0];
 
         public override bool IsUserInRole(string username, string roleName) => GetRolesForUser(username).Contains(roleName, StringComparer.OrdinalIgnoreCase);
 
