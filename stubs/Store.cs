@@ -100,6 +100,15 @@ namespace Umbraco.Core
         {
             Values[propertyTypeAlias] = value is DateTime d ? d.ToString("yyyy-MM-dd HH:mm:ss") : Convert.ToString(value, CultureInfo.InvariantCulture);
         }
+
+        public void Publish()
+        {
+            lock (Store.Lock)
+            {
+                PublishedName = Name;
+                PublishedValues = new Dictionary<string, string>(Values, StringComparer.OrdinalIgnoreCase);
+            }
+        }
     }
 
     /// <summary>The stand-in's data: every entity by id, loaded from seed.xml on first use.</summary>
@@ -120,7 +129,7 @@ namespace Umbraco.Core
 
         static void Load(XElement e, int parentId)
         {
-            var fixedAttributes = new[] { "id", "key", "name", "type", "template", "created", "username", "email", "password", "groups" };
+            var fixedAttributes = new[] { "id", "key", "name", "type", "template", "created", "username", "email", "groups" };
             var entity = new Entity
             {
                 Kind = e.Name.LocalName == "node" ? "document" : e.Name.LocalName,
@@ -136,10 +145,8 @@ namespace Umbraco.Core
             if (e.Attribute("created") != null) entity.CreateDate = (DateTime)e.Attribute("created");
             foreach (XAttribute a in e.Attributes().Where(a => !fixedAttributes.Contains(a.Name.LocalName)))
                 entity.Values[a.Name.LocalName] = a.Value;
-            if (e.Attribute("password") != null) entity.PasswordHash = Hash(entity, (string)e.Attribute("password"));
             Add(entity, parentId);
-            entity.PublishedName = entity.Name;
-            entity.PublishedValues = new Dictionary<string, string>(entity.Values, StringComparer.OrdinalIgnoreCase);
+            entity.Publish();
             foreach (XElement child in e.Elements()) Load(child, entity.Id);
         }
 
@@ -238,15 +245,7 @@ namespace Umbraco.Core.Services
             return content;
         }
 
-        public void SaveAndPublish(IContent content)
-        {
-            var entity = (Core.Entity)content;
-            lock (Core.Store.Lock)
-            {
-                entity.PublishedName = entity.Name;
-                entity.PublishedValues = new Dictionary<string, string>(entity.Values, StringComparer.OrdinalIgnoreCase);
-            }
-        }
+        public void SaveAndPublish(IContent content) => ((Core.Entity)content).Publish();
 
         public IContent GetById(int id)
         {

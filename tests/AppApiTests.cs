@@ -26,7 +26,7 @@ namespace Site.Tests
         {
             Database.Start();
             SmtpSink.Start();
-            string email = Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+            string email = SmtpSink.NewAddress();
             helpers.NovoUtente(new NovoUtentePost { utente_nome = "Filho de " + email, utente_data_de_nascimento = "2026-01-02", enc_educacao_nome = "Enc " + email, enc_educacao_email = email });
             guardian = Current.Services.MemberService.GetByEmail(email);
             child = UmbracoRepository.GetChildrenByParentId(1113).Single(x => x.Name == "Filho de " + email).Id;

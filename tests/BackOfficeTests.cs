@@ -132,7 +132,7 @@ namespace Site.Tests
 
         ActionResult NovoUtenteComEncarregado(out string email)
         {
-            email = Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+            email = SmtpSink.NewAddress();
             return helpers.NovoUtente(new NovoUtentePost { utente_nome = UtenteNome(email), utente_data_de_nascimento = "2026-05-01", enc_educacao_nome = "Enc " + email, enc_educacao_email = email, enc_educacao_telemovel = "910000000" });
         }
 

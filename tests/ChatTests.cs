@@ -22,7 +22,7 @@ namespace Site.Tests
 
         static IMember Encarregado(string nome)
         {
-            string email = Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+            string email = SmtpSink.NewAddress();
             return UmbracoRepository.CreateMember(nome + " " + email, email, email, "12345");
         }
 

@@ -47,7 +47,7 @@ namespace Site.Tests
         public void MembersRepository_finds_members_by_id_username_email_property_and_device()
         {
             var repo = new MembersRepository();
-            string email = Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+            string email = SmtpSink.NewAddress();
             IMember m = UmbracoRepository.CreateMember("Rita", email, email, "123");
             UmbracoRepository.MemberSetValue(m, "deviceId", "aparelho-" + email);
             UmbracoRepository.MemberChangeName(m, "Rita Lopes");

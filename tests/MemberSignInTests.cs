@@ -27,7 +27,7 @@ namespace Site.Tests
             SmtpSink.Start();
             Hosting.Start();
             NewRequest();
-            string email = Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+            string email = SmtpSink.NewAddress();
             new HelpersController().NovoUtente(new NovoUtentePost { utente_nome = "Utente de " + email, enc_educacao_nome = "Enc " + email, enc_educacao_email = email });
             guardian = Current.Services.MemberService.GetByEmail(email);
             password = AuxFunctions.Decrypt(guardian.GetValue<string>("passwordEncrypted"));

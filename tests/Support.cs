@@ -66,6 +66,9 @@ namespace Site.Tests
         }
 
         public static void Start() { }
+
+        /// <summary>An e-mail address no other test uses.</summary>
+        public static string NewAddress() => Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
     }
 
     /// <summary>
