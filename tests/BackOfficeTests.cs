@@ -70,6 +70,12 @@ namespace Site.Tests
             Assert.Equal("Marta Silva", item.encarregado_de_educacao);
             Assert.Equal(1, table.pages_count);
             Assert.Equal(1, table.items_count);
+
+            IContent semEncarregado = UmbracoRepository.CreateContentParentNode(1113, "utente", Unique("Sem encarregado"));
+            UmbracoRepository.SaveAndPublishContentNode(semEncarregado);
+            Assert.Null(Assert.Single(Model<Utentes_To_View_Table>(helpers.Utentes_Get(semEncarregado.Name, 10)).lista).encarregado_de_educacao);
+            UmbracoRepository.DeleteNode(semEncarregado.Id);
+            Assert.Contains("OverflowException", Text(helpers.Utentes_Get("silva", 0)));
         }
 
         [Fact]
@@ -190,6 +196,11 @@ namespace Site.Tests
         {
             Assert.Contains(Model<List<Consulta>>(helpers.ConsultasGetByFilters(1114, "2026-10-01", "2026-10-31")), c => c.titulo == "Avaliação inicial");
             Assert.DoesNotContain(Model<List<Consulta>>(helpers.ConsultasGetByFilters(1114, "2026-10-06", "2026-10-31")), c => c.titulo == "Avaliação inicial");
+
+            IContent semUtente = UmbracoRepository.CreateContentParentNode(1280, "consulta", Unique("Sem utente"));
+            UmbracoRepository.SaveAndPublishContentNode(semUtente);
+            Assert.Contains(Model<List<Consulta>>(helpers.ConsultasGetByFilters(1114, "2026-10-01", "2026-10-05")), c => c.titulo == "Avaliação inicial");
+            UmbracoRepository.DeleteNode(semUtente.Id);
         }
     }
 }

@@ -53,6 +53,14 @@ namespace Site.Tests
         }
 
         [Fact]
+        public void NovaMensagem_to_an_unknown_guardian_answers_the_error()
+        {
+            var answer = (ContentResult)helpers.NovaMensagem(new Chat_Mensagem_Post_By_Fisio { encarregado_de_educacao_id = -1, fisio_id = 1282, mensagem = "Perdida" });
+
+            Assert.Contains("NullReferenceException", answer.Content);
+        }
+
+        [Fact]
         public void EncarregadosDeEducacaoByFisio_lists_the_guardians_in_chat_by_name()
         {
             IMember ze = Encarregado("Zé"), ana = Encarregado("Ana");

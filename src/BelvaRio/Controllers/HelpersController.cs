@@ -82,7 +82,7 @@ namespace BelvaRio.Controllers
                 }
                 
             }
-            catch (Exception ex) { };
+            catch (Exception ex) { return Content(ex.ToString()); };
             Chats tmp_chat = new Chats(String.Empty, f.fisio_id);
             Chat c = new Chat();
             c.fisio_backoffice = f.fisio_nome;
@@ -128,7 +128,7 @@ namespace BelvaRio.Controllers
                     c = tmp_chat.List.Where(x => x.encarregado_de_educacao == enc_educacao_member.Name).FirstOrDefault();
                 }
             }
-            catch (Exception ex) { };
+            catch (Exception ex) { return Content(ex.ToString()); };
             return PartialView("_Chat", c);
         }
         public ActionResult Utentes_Get(string text, int items_per_page)
@@ -149,7 +149,7 @@ namespace BelvaRio.Controllers
                     new Utente_To_View_Item { 
                         id = p1.Id, 
                         nome = p1.Name,
-                        encarregado_de_educacao = p1.Value<IPublishedContent>("encarregadoDeEducacao").Name
+                        encarregado_de_educacao = p1.Value<IPublishedContent>("encarregadoDeEducacao")?.Name
                     })
                     .OrderBy(x => x.nome).ToList();
                 }
@@ -160,7 +160,7 @@ namespace BelvaRio.Controllers
                    {
                        id = p1.Id,
                        nome = p1.Name,
-                       encarregado_de_educacao = p1.Value<IPublishedContent>("encarregadoDeEducacao").Name
+                       encarregado_de_educacao = p1.Value<IPublishedContent>("encarregadoDeEducacao")?.Name
                    })
                     .OrderBy(x => x.nome).ToList();
                 }
@@ -168,7 +168,7 @@ namespace BelvaRio.Controllers
                 o.lista = l;
                 o.items_count = l.Count;
             }
-            catch(Exception ex) { }
+            catch(Exception ex) { return Content(ex.ToString()); }
             return PartialView("_Utentes", o);
         }
         [HttpPost()]
@@ -434,7 +434,7 @@ namespace BelvaRio.Controllers
                         foreach (var o in Lista_Consultas)
                         {
                             List<Consulta> tmp_l = UmbracoRepository.GetChildrenByParentId(o.Id)
-                                .Where(x => x.Value<IPublishedContent>("utente").Id == utente_id)
+                                .Where(x => x.Value<IPublishedContent>("utente")?.Id == utente_id)
                                 .OrderByDescending(x => x.Value<DateTime>("data"))
                                 .ToList()
                                 .Select(p1 => new Consulta
@@ -444,7 +444,7 @@ namespace BelvaRio.Controllers
                                     motivo_da_consulta = p1.Value<string>("motivoDaConsulta"),
                                     terapeuta = p1.Parent.Name
                                 })
-                                .Where(x => x.data >= dt_start && x.data <= dt_end).ToList();
+                                .Where(x => x.data >= dt_start && x.data < dt_end.AddDays(1)).ToList();
                             l.AddRange(tmp_l);
                         }
                     }
@@ -453,7 +453,7 @@ namespace BelvaRio.Controllers
                         foreach (var o in Lista_Consultas)
                         {
                             List<Consulta> tmp_l = UmbracoRepository.GetChildrenByParentId(o.Id)
-                                .Where(x => x.Value<IPublishedContent>("utente").Id == utente_id)
+                                .Where(x => x.Value<IPublishedContent>("utente")?.Id == utente_id)
                                 .OrderByDescending(x => x.Value<DateTime>("data"))
                                 .ToList()
                                 .Select(p1 => new Consulta
