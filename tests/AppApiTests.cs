@@ -76,7 +76,9 @@ namespace Site.Tests
         public void NotificacaoLida_turns_the_notification_read()
         {
             Login(guardian.GetValue<string>("passwordEncrypted"));
-            helpers.NovaNotificacao(new Nova_Notificacao_Post { titulo = "Aviso " + device, descricao = "Traga a manta", utentes = child + "," });
+            helpers.NovoUtente(new NovoUtentePost { utente_nome = "Irmão " + device, utente_data_de_nascimento = "2024-01-02", encarregado_de_educacao_id = guardian.Id });
+            int irmao = UmbracoRepository.GetChildrenByParentId(1113).Single(x => x.Name == "Irmão " + device).Id;
+            helpers.NovaNotificacao(new Nova_Notificacao_Post { titulo = "Aviso " + device, descricao = "Traga a manta", utentes = child + "," + irmao + "," });
             Notificacao n = Assert.Single(api.GetNotificacoes(device));
             Assert.False(n.isLida);
 
@@ -96,6 +98,11 @@ namespace Site.Tests
             Assert.Equal("https://news-portal.example/media/seed/prematuridade.jpg", noticia.imageUrl);
             Assert.Equal("17.11.2026", noticia.data);
             Assert.Equal("09:05", noticia.hora);
+
+            IContent semImagem = UmbracoRepository.CreateContentParentNode(1090, "noticia", "Sem imagem " + device);
+            UmbracoRepository.SaveAndPublishContentNode(UmbracoRepository.SetContentChildrenNode(semImagem, "dataHora", "2026-12-01 10:00:00"));
+            Assert.Equal("", api.GetNoticias().Single(x => x.titulo == semImagem.Name).imageUrl);
+            UmbracoRepository.DeleteNode(semImagem.Id);
         }
 
         [Fact]

@@ -65,9 +65,9 @@ namespace BaseProject.Controllers
                         {
                             foreach (var mId in notificacoes)
                             {
-                                // An entry is added once per matching utente, so a notification
-                                // that names two children of the same guardian appears twice in
-                                // List.
+                                // An entry is added for the first matching utente only, so a
+                                // notification that names two children of the same guardian
+                                // appears once in List.
                                 if ((mId.HasValue("encarregadoDeEducacao") == true ? mId.Value<IPublishedContent>("encarregadoDeEducacao").Id : 0) == cMember.Id)
                                 {
                                     // Day, month, hour and minute are zero-padded by hand to two
@@ -91,6 +91,7 @@ namespace BaseProject.Controllers
                                     };
 
                                     List.Add(nO);
+                                    break;
                                 }
                             }
                         }

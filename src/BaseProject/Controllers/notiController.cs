@@ -32,7 +32,7 @@ namespace BaseProject.Controllers
                                              titulo = p1.Name,
                                              sumario = p1.Value<string>("sumario"),
                                              linkDoArtigo = p1.Value<string>("linkDoArtigo"),
-                                             imageUrl = "https://news-portal.example" + p1.Value<IPublishedContent>("imagem").Url(),
+                                             imageUrl = (!p1.HasValue("imagem")) ? "" : "https://news-portal.example" + p1.Value<IPublishedContent>("imagem").Url(),
                                              data = $"{(p1.Value<DateTime>("dataHora").Day >= 10 ? p1.Value<DateTime>("dataHora").Day.ToString() : "0" + p1.Value<DateTime>("dataHora").Day.ToString())}.{(p1.Value<DateTime>("dataHora").Month >= 10 ? p1.Value<DateTime>("dataHora").Month.ToString() : "0" + p1.Value<DateTime>("dataHora").Month.ToString())}.{p1.Value<DateTime>("dataHora").Year.ToString()}",
                                              hora = $"{(p1.Value<DateTime>("dataHora").Hour >= 10 ? p1.Value<DateTime>("dataHora").Hour.ToString() : "0" + p1.Value<DateTime>("dataHora").Hour.ToString())}:{(p1.Value<DateTime>("dataHora").Minute >= 10 ? p1.Value<DateTime>("dataHora").Minute.ToString() : "0" + p1.Value<DateTime>("dataHora").Minute.ToString())}"
                                          }).ToList();
