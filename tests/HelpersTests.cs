@@ -76,6 +76,7 @@ namespace Site.Tests
             using (var ms = new MemoryStream()) { bmp.Save(ms, ImageFormat.Png); png = ms.ToArray(); }
 
             using (var img = Image.FromStream(AuxFunctions.ResizeImageByWidth(png, 50))) Assert.Equal(new Size(50, 25), img.Size);
+            using (var img = Image.FromStream(AuxFunctions.ResizeImageByWidth(png, 195))) Assert.Equal(195, img.Width);
             using (var img = Image.FromStream(AuxFunctions.ResizeImage(png, 25))) Assert.Equal(new Size(150, 75), img.Size);
             Assert.Equal(png, AuxFunctions.ReadFully(AuxFunctions.ResizeImageByWidth(png, 500)));
 

@@ -112,7 +112,7 @@ namespace Project.Repositories.UmbracoRep
             }
             catch (Exception ex)
             {
-                return media;
+                throw;
             }
            
         }

@@ -99,7 +99,7 @@ namespace Project.Repositories.auxCode
         {
             bool ret = false;
 
-            ret = Regex.Matches(txt, @"[a-zA-z0-9\.]+@[a-zA-z0-9\.]+\.[A-Za-z]+").Count > 0;
+            ret = Regex.Matches(txt, @"[a-zA-Z0-9\.]+@[a-zA-Z0-9\.]+\.[A-Za-z]+").Count > 0;
 
             return ret;
         }
@@ -118,7 +118,7 @@ namespace Project.Repositories.auxCode
 
             DateTime _date = DateTime.Now;
 
-            string referencia = _date.Year.ToString() + _date.Month.ToString() + _date.Day.ToString() + _date.Hour.ToString() + _date.Minute.ToString() + _date.Second.ToString() + _date.Millisecond.ToString() + rnd.Next(1, 99).ToString();
+            string referencia = _date.ToString("yyyyMMddHHmmssfff", CultureInfo.InvariantCulture) + rnd.Next(1, 99).ToString("00");
 
             return referencia;
         }
@@ -129,7 +129,7 @@ namespace Project.Repositories.auxCode
 
             DateTime _date = DateTime.Now;
 
-            string referencia = isocode.ToUpper() + _date.Year.ToString() + _date.Month.ToString() + _date.Day.ToString() + _date.Hour.ToString() + _date.Minute.ToString() + _date.Second.ToString() + _date.Millisecond.ToString() + rnd.Next(100, 999).ToString();
+            string referencia = isocode.ToUpper() + _date.ToString("yyyyMMddHHmmssfff", CultureInfo.InvariantCulture) + rnd.Next(100, 999).ToString();
 
             return referencia;
         }
@@ -270,13 +270,13 @@ namespace Project.Repositories.auxCode
                     if (originalW > maxWidth)
                     {
                         int diferenca = originalW - maxWidth;
-                        int percent = Convert.ToInt32(diferenca * 100 / originalW);
+                        double percent = diferenca * 100.0 / originalW;
 
                         //percentage of the total image size to be reduced
                         double hPercent = (originalW * percent) / 100;
                         double vPercent = (originalH * percent) / 100;
 
-                        int hResult = Convert.ToInt32(Math.Ceiling(originalW - hPercent));
+                        int hResult = Convert.ToInt32(Math.Round(originalW - hPercent));
                         int vResult = Convert.ToInt32(Math.Ceiling(originalH - vPercent));
 
                         if (hResult < 0)
@@ -313,9 +313,9 @@ namespace Project.Repositories.auxCode
 
                     var newWidth = (int)(image.Width * scaleFactor);
                     var newHeight = (int)(image.Height * scaleFactor);
-                    var thumbnailBitmap = new Bitmap(newWidth, newHeight);
+                    using var thumbnailBitmap = new Bitmap(newWidth, newHeight);
 
-                    var thumbnailGraph = Graphics.FromImage(thumbnailBitmap);
+                    using var thumbnailGraph = Graphics.FromImage(thumbnailBitmap);
                     thumbnailGraph.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
                     thumbnailGraph.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                     thumbnailGraph.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
