@@ -46,46 +46,46 @@ namespace BaseProject.Controllers
             IMember cMember = crepo.GetByProperty("deviceId", DispositivoId);
             List = new List<Notificacao>();
 
-            List<IPublishedContent> notificacoes = new List<IPublishedContent>();
+            List<IPublishedContent> utentes = new List<IPublishedContent>();
             // The Id > 0 check matters because a utente with no encarregadoDeEducacao is compared
             // as 0 below, so a member id of 0 would match every such utente.
             if (cMember != null && cMember.Id > 0)
             {
                 // Sorting by CreateDate descending before the loop is what puts the newest
                 // notifications first in List.
-                var notificacoesCache = GetChildrenByParentId(1167).OrderByDescending(x => x.CreateDate).ToList();
-                if (notificacoesCache.Count > 0)
+                var notificacoes = GetChildrenByParentId(1167).OrderByDescending(x => x.CreateDate).ToList();
+                if (notificacoes.Count > 0)
                 {
-                    foreach (var ccache in notificacoesCache)
+                    foreach (var notificacao in notificacoes)
                     {
                         // A notification without the utentes_notificacao picker yields an empty
                         // list and adds nothing.
-                        notificacoes = ccache.HasValue("utentes_notificacao") == true ? ccache.Value<List<IPublishedContent>>("utentes_notificacao") : new List<IPublishedContent>();
-                        if (notificacoes.Count > 0)
+                        utentes = notificacao.HasValue("utentes_notificacao") == true ? notificacao.Value<List<IPublishedContent>>("utentes_notificacao") : new List<IPublishedContent>();
+                        if (utentes.Count > 0)
                         {
-                            foreach (var mId in notificacoes)
+                            foreach (var utente in utentes)
                             {
                                 // An entry is added for the first matching utente only, so a
                                 // notification that names two children of the same guardian
                                 // appears once in List.
-                                if ((mId.HasValue("encarregadoDeEducacao") == true ? mId.Value<IPublishedContent>("encarregadoDeEducacao").Id : 0) == cMember.Id)
+                                if ((utente.HasValue("encarregadoDeEducacao") == true ? utente.Value<IPublishedContent>("encarregadoDeEducacao").Id : 0) == cMember.Id)
                                 {
                                     // Day, month, hour and minute are zero-padded by hand to two
                                     // digits: day 5 becomes 05 and day 12 stays 12, while the year
                                     // is left unpadded.
-                                    string dia = ccache.CreateDate.Day < 10 ? "0" + (ccache.CreateDate.Day).ToString() : (ccache.CreateDate.Day).ToString();
-                                    string mes = ccache.CreateDate.Month < 10 ? "0" + (ccache.CreateDate.Month).ToString() : (ccache.CreateDate.Month).ToString();
-                                    string ano = (ccache.CreateDate.Year).ToString();
-                                    string hora = ccache.CreateDate.Hour < 10 ? "0" + (ccache.CreateDate.Hour).ToString() : (ccache.CreateDate.Hour).ToString();
-                                    string minuto = ccache.CreateDate.Minute < 10 ? "0" + (ccache.CreateDate.Minute).ToString() : (ccache.CreateDate.Minute).ToString();
+                                    string dia = notificacao.CreateDate.Day < 10 ? "0" + (notificacao.CreateDate.Day).ToString() : (notificacao.CreateDate.Day).ToString();
+                                    string mes = notificacao.CreateDate.Month < 10 ? "0" + (notificacao.CreateDate.Month).ToString() : (notificacao.CreateDate.Month).ToString();
+                                    string ano = (notificacao.CreateDate.Year).ToString();
+                                    string hora = notificacao.CreateDate.Hour < 10 ? "0" + (notificacao.CreateDate.Hour).ToString() : (notificacao.CreateDate.Hour).ToString();
+                                    string minuto = notificacao.CreateDate.Minute < 10 ? "0" + (notificacao.CreateDate.Minute).ToString() : (notificacao.CreateDate.Minute).ToString();
                                     // data comes out as dd.MM.yyyy and hora as HH:mm on the 0–23
                                     // hour scale, both taken from the notification's CreateDate.
                                     Notificacao nO = new Notificacao
                                     {
-                                        id = ccache.Id,
-                                        isLida = NotificacaoLida(ccache.Id, cMember.Id),
-                                        titulo = ccache.Name,
-                                        descricao = ccache.Value<string>("descricao"),
+                                        id = notificacao.Id,
+                                        isLida = NotificacaoLida(notificacao.Id, cMember.Id),
+                                        titulo = notificacao.Name,
+                                        descricao = notificacao.Value<string>("descricao"),
                                         data = string.Format("{0}.{1}.{2}", dia, mes, ano),
                                         hora = string.Format("{0}:{1}", hora, minuto)
                                     };

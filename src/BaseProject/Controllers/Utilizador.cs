@@ -3,7 +3,7 @@
  * member or by username, and attaches each linked child's clinical record and appointment list,
  * read from published content nodes. UtilizadorNew drives the flow: it copies member fields, then
  * BebesGet scans child nodes under a fixed parent and, for each child, ConsultasByBebeGet gathers
- * appointment nodes from every area node. Both readers catch their own exceptions, publish the
+ * appointment nodes from every physio node. Both readers catch their own exceptions, publish the
  * exception text as a new content node and return whatever list they hold. Logout blanks the
  * stored device id, which is the only key the device lookup matches on. The other classes are
  * property bags, and only Consulta sets defaults.
@@ -210,10 +210,10 @@ namespace BaseProject.Controllers
         }
 
         /// <summary>
-        /// Walks every area node under 1279 and collects that area's children whose "utente" picker
-        /// equals the child id and that have a "data" value. Each area's matches are appended in
-        /// area order, so the list is not sorted overall: area A with day 10 and day 3 and area B
-        /// with day 7 yields day 10, day 3, day 7.
+        /// Walks every physiotherapist node under 1279 and collects that physiotherapist's children
+        /// whose "utente" picker equals the child id and that have a "data" value. Each
+        /// physiotherapist's matches are appended in turn, so the list is not sorted overall:
+        /// physiotherapist A with day 10 and day 3 and B with day 7 yields day 10, day 3, day 7.
         /// </summary>
         private List<Consulta> ConsultasByBebeGet(int node_bebe_id)
         {
@@ -221,27 +221,27 @@ namespace BaseProject.Controllers
             try
             {
                 int nodeParentId = 1279;
-                var consultaAreas = UmbracoRepository.GetChildrenByParentId(nodeParentId);
-                if(consultaAreas.Count > 0)
+                var fisioterapeutas = UmbracoRepository.GetChildrenByParentId(nodeParentId);
+                if(fisioterapeutas.Count > 0)
                 {
-                    foreach(var consultaArea in consultaAreas)
+                    foreach(var fisioterapeuta in fisioterapeutas)
                     {
                         // Requiring "data" here lets the date sort below rely on every node having
                         // a value.
-                        var terapeutas = UmbracoRepository.GetChildrenByParentId(consultaArea.Id).Where(x => x.HasValue("utente") && x.Value<IPublishedContent>("utente") != null && x.HasValue("data")).ToList();
-                        if (terapeutas.Count > 0)
+                        var consultasList = UmbracoRepository.GetChildrenByParentId(fisioterapeuta.Id).Where(x => x.HasValue("utente") && x.Value<IPublishedContent>("utente") != null && x.HasValue("data")).ToList();
+                        if (consultasList.Count > 0)
                         {
                             //filter by bebe
-                            var terapeutasListFiltered = terapeutas.Where(x => x.Value<IPublishedContent>("utente").Id == node_bebe_id).ToList();
-                            if(terapeutasListFiltered.Count > 0)
+                            var consultasListFiltered = consultasList.Where(x => x.Value<IPublishedContent>("utente").Id == node_bebe_id).ToList();
+                            if(consultasListFiltered.Count > 0)
                             {
-                                // Newest first, but only within one area.
-                                var terapeutasListOrdered = terapeutasListFiltered.OrderByDescending(x => x.Value<DateTime>("data")).ToList();
-                                if(terapeutasListOrdered.Count > 0)
+                                // Newest first, but only within one physiotherapist.
+                                var consultasListOrdered = consultasListFiltered.OrderByDescending(x => x.Value<DateTime>("data")).ToList();
+                                if(consultasListOrdered.Count > 0)
                                 {
                                     // terapeuta is set from the parent node's name, which is the
-                                    // area node being iterated.
-                                    List<Consulta> consultasTerapeuta = terapeutasListOrdered.Select(p1 => new Consulta
+                                    // physiotherapist node being iterated.
+                                    List<Consulta> consultasTerapeuta = consultasListOrdered.Select(p1 => new Consulta
                                     {
                                         id = p1.Id,
                                         titulo = p1.Value<string>("titulo"),
@@ -250,8 +250,8 @@ namespace BaseProject.Controllers
                                         terapeuta = p1.Parent.Name
                                     }).ToList();
 
-                                    // Appended per area, so if a later area throws, matches from
-                                    // earlier areas stay in the returned list.
+                                    // Appended per physiotherapist, so if a later one throws,
+                                    // matches from earlier ones stay in the returned list.
                                     consultas.AddRange(consultasTerapeuta);
                                 }
                             }

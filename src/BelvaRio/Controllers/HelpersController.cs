@@ -250,8 +250,8 @@ namespace BelvaRio.Controllers
                     
                 }
                 umbracoContent = UmbracoRepository.SetContentChildrenNode(umbracoContent, "utentes_documento", to_save);
-                string imgUdi1 = UmbracoRepository.NewMedia(ficheiro.InputStream);
-                umbracoContent = UmbracoRepository.SetContentChildrenNode(umbracoContent, "ficheiro", imgUdi1);
+                string ficheiro_url = UmbracoRepository.NewMedia(ficheiro.InputStream);
+                umbracoContent = UmbracoRepository.SetContentChildrenNode(umbracoContent, "ficheiro", ficheiro_url);
                 UmbracoRepository.SaveAndPublishContentNode(umbracoContent);
 
             }
@@ -367,15 +367,15 @@ namespace BelvaRio.Controllers
         List<Consulta> ConsultasByBebeGet(int node_bebe_id)
         {
             List<Consulta> l = new List<Consulta>();
-            List<IPublishedContent> Lista_Consultas_Aux = new List<IPublishedContent>();
+            List<IPublishedContent> Lista_Consultas_Utente = new List<IPublishedContent>();
             try
             {
-                List<IPublishedContent> Lista_Consultas = UmbracoRepository.GetChildrenByParentId(1279); //Lista de consultas (pai)
-                if (Lista_Consultas.Count > 0)
+                List<IPublishedContent> Lista_Fisioterapeutas = UmbracoRepository.GetChildrenByParentId(1279); //Fisioterapeutas (pais das consultas)
+                if (Lista_Fisioterapeutas.Count > 0)
                 {
-                    foreach (var consultas_pai in Lista_Consultas)
+                    foreach (var consultas_pai in Lista_Fisioterapeutas)
                     {
-                        Lista_Consultas_Aux.Clear();
+                        Lista_Consultas_Utente.Clear();
                         List<IPublishedContent> Lista_Consultas_Auxiliar = UmbracoRepository.GetChildrenByParentId(consultas_pai.Id).Where(x => x.HasValue("utente")).ToList();
                         if (Lista_Consultas_Auxiliar.Count > 0)
                         {
@@ -385,15 +385,15 @@ namespace BelvaRio.Controllers
                                 {
                                     if (d.Value<IPublishedContent>("utente").Id == node_bebe_id)
                                     {
-                                        Lista_Consultas_Aux.Add(d);
+                                        Lista_Consultas_Utente.Add(d);
                                     }
                                 }
                             }
                         }
 
-                        if (Lista_Consultas_Aux.Count > 0)
+                        if (Lista_Consultas_Utente.Count > 0)
                         {
-                            List<Consulta> tmp_l = Lista_Consultas_Aux.Select(p1 => new Consulta
+                            List<Consulta> tmp_l = Lista_Consultas_Utente.Select(p1 => new Consulta
                             {
                                 titulo = p1.Value<string>("titulo"),
                                 data = p1.Value<DateTime>("data"),
@@ -416,8 +416,8 @@ namespace BelvaRio.Controllers
             List <Consulta> l = new List <Consulta> ();
             try
             {
-                List<IPublishedContent> Lista_Consultas = UmbracoRepository.GetChildrenByParentId(1279); //Lista de consultas (pai)
-                if (Lista_Consultas.Count > 0)
+                List<IPublishedContent> Lista_Fisioterapeutas = UmbracoRepository.GetChildrenByParentId(1279); //Fisioterapeutas (pais das consultas)
+                if (Lista_Fisioterapeutas.Count > 0)
                 {
                     if (!String.IsNullOrEmpty(data_inicio) && !String.IsNullOrEmpty(data_fim))
                     {
@@ -431,7 +431,7 @@ namespace BelvaRio.Controllers
                             Convert.ToInt32(data_fim.Split('-')[1]),
                             Convert.ToInt32(data_fim.Split('-')[2])
                         );
-                        foreach (var o in Lista_Consultas)
+                        foreach (var o in Lista_Fisioterapeutas)
                         {
                             List<Consulta> tmp_l = UmbracoRepository.GetChildrenByParentId(o.Id)
                                 .Where(x => x.Value<IPublishedContent>("utente")?.Id == utente_id)
@@ -450,7 +450,7 @@ namespace BelvaRio.Controllers
                     }
                     else
                     {
-                        foreach (var o in Lista_Consultas)
+                        foreach (var o in Lista_Fisioterapeutas)
                         {
                             List<Consulta> tmp_l = UmbracoRepository.GetChildrenByParentId(o.Id)
                                 .Where(x => x.Value<IPublishedContent>("utente")?.Id == utente_id)
