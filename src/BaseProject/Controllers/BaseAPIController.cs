@@ -111,7 +111,7 @@ namespace BaseProject.Controllers
 
             using (var ent = new BelvaRio.AdcEntities())
             {
-                retorno = ent.tblNotificacoesLidas.Where(x => x.notificacaoId == nId && x.memberId == memberId).Count() > 0 ? true : false;
+                retorno = ent.tblNotificacoesLidas.Where(x => x.notificacaoId == nId && x.memberId == memberId).Count() > 0;
             }
 
             return retorno;

@@ -23,7 +23,6 @@ namespace BaseProject.Controllers
         public List<Noticia> List { get; set; }
         public Noticias()
         {
-            this.List = new List<Noticia>();
             this.List = UmbracoRepository.GetChildrenByParentId(1090)
                                          .OrderByDescending(x => x.Value<DateTime>("data"))
                                          .ToList()

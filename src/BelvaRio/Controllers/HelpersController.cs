@@ -29,7 +29,7 @@ namespace BelvaRio.Controllers
             try
             {
                 string tmp_member_id = "61c79639-3c1e-4151-947d-9dc8d2263f29";
-                DataModel tmp_o = new DataModel(tmp_member_id);
+                new DataModel(tmp_member_id);
                 return Content("Ok");
                 
             }
@@ -164,7 +164,7 @@ namespace BelvaRio.Controllers
                    })
                     .OrderBy(x => x.nome).ToList();
                 }
-                o.pages_count = Convert.ToInt32(Math.Ceiling((double)l.Count / (double)items_per_page));
+                o.pages_count = Convert.ToInt32(Math.Ceiling((double)l.Count / items_per_page));
                 o.lista = l;
                 o.items_count = l.Count;
             }

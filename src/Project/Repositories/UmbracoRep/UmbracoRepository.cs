@@ -30,7 +30,7 @@ namespace Project.Repositories.UmbracoRep
             try
             {
                 // Validar se já existe nó com este nome
-                IPublishedContent existNode = umbracoHelper.Content(parentNodeId).Children().Where(x => x.Name.ToString().ToLower().Equals(nodeName.ToLower())).FirstOrDefault();
+                IPublishedContent existNode = umbracoHelper.Content(parentNodeId).Children().Where(x => x.Name.ToLower().Equals(nodeName.ToLower())).FirstOrDefault();
 
                 // Nó não existe, vamos criar
                 if (existNode == null)
@@ -60,7 +60,7 @@ namespace Project.Repositories.UmbracoRep
             try
             {
                 // Validar se já existe nó com este nome
-                List<IPublishedContent> existNode = umbracoHelper.Content(parentNodeId).Children().Where(x => x.Name.ToString().ToLower().Contains(nodeName.ToLower())).ToList();
+                List<IPublishedContent> existNode = umbracoHelper.Content(parentNodeId).Children().Where(x => x.Name.ToLower().Contains(nodeName.ToLower())).ToList();
 
                 if (existNode.Count > 0)
                 {
@@ -86,16 +86,14 @@ namespace Project.Repositories.UmbracoRep
 
         public static string NewMedia(Stream fs)
         {
-            IMediaService mediaService = Current.Services.MediaService;
             IContentTypeBaseServiceProvider baseServiceProvider = Current.Services.ContentTypeBaseServices;
 
 
 
             var file = AddMediaItem(2588, AuxFunctions.GenerateReferencia() + ".pdf", fs, baseServiceProvider);
-            var UrlOfUploadedFile = file.GetValue("umbracoFile");
 
 
-            return UrlOfUploadedFile.ToString();
+            return file.GetValue(Constants.Conventions.Media.File).ToString();
         }
 
         private static IMedia AddMediaItem(int parentId, string fileName, Stream stream, IContentTypeBaseServiceProvider contentTypeBaseServiceProvider)
@@ -104,17 +102,9 @@ namespace Project.Repositories.UmbracoRep
 
             var media = mediaService.CreateMedia(fileName, parentId, Constants.Conventions.MediaTypes.File);
 
-            try
-            {
-                media.SetValue(contentTypeBaseServiceProvider, Constants.Conventions.Media.File, fileName, stream);
-                mediaService.Save(media);
-                return media;
-            }
-            catch (Exception ex)
-            {
-                throw;
-            }
-           
+            media.SetValue(contentTypeBaseServiceProvider, Constants.Conventions.Media.File, fileName, stream);
+            mediaService.Save(media);
+            return media;
         }
 
 

@@ -20,7 +20,7 @@ namespace Project.Repositories.auxCode
             if (str.Contains("#"))
             {
                 return str.Replace(" #10", "").Replace(" #1", "").Replace(" #2", "").Replace(" #3", "").Replace(" #4", "").Replace(" #5", "").Replace(" #6", "").Replace(" #7", "")
-                    .Replace(" #8", "").Replace(" #9", "").ToString();
+                    .Replace(" #8", "").Replace(" #9", "");
             }
 
             return str;
@@ -60,9 +60,7 @@ namespace Project.Repositories.auxCode
         public static DateTime ConvertStringToDatetime(string date)
         {
             string[] dateArray = date.Split('-');
-            DateTime myDate = new DateTime(Convert.ToInt32(dateArray[0]), Convert.ToInt32(dateArray[1]), Convert.ToInt32(dateArray[2]));
-
-            return myDate;
+            return new DateTime(Convert.ToInt32(dateArray[0]), Convert.ToInt32(dateArray[1]), Convert.ToInt32(dateArray[2]));
         }
 
         #endregion
@@ -88,26 +86,17 @@ namespace Project.Repositories.auxCode
 
         public static bool StringContainsUrls(string txt)
         {
-            bool ret = false;
-
-            ret = Regex.Matches(txt, @"(http|ftp|https):\/\/([\w\-_]+(?:(?:\.[\w\-_]+)+))([\w\-\.,@?^=%&amp;:/~\+#]*[\w\-\@?^=%&amp;/~\+#])?").Count > 0;
-
-            return ret;
+            return Regex.Matches(txt, @"(http|ftp|https):\/\/([\w\-_]+(?:(?:\.[\w\-_]+)+))([\w\-\.,@?^=%&amp;:/~\+#]*[\w\-\@?^=%&amp;/~\+#])?").Count > 0;
         }
 
         public static bool StringContainsEmails(string txt)
         {
-            bool ret = false;
-
-            ret = Regex.Matches(txt, @"[a-zA-Z0-9\.]+@[a-zA-Z0-9\.]+\.[A-Za-z]+").Count > 0;
-
-            return ret;
+            return Regex.Matches(txt, @"[a-zA-Z0-9\.]+@[a-zA-Z0-9\.]+\.[A-Za-z]+").Count > 0;
         }
 
         public static bool StringContainsPhoneNumbers(string txt)
         {
-            bool result = Regex.IsMatch(txt, "[0-9]{7,}");
-            return result;
+            return Regex.IsMatch(txt, "[0-9]{7,}");
         }
 
         #endregion
@@ -116,31 +105,21 @@ namespace Project.Repositories.auxCode
         {
             Random rnd = new Random();
 
-            DateTime _date = DateTime.Now;
-
-            string referencia = _date.ToString("yyyyMMddHHmmssfff", CultureInfo.InvariantCulture) + rnd.Next(1, 99).ToString("00");
-
-            return referencia;
+            return DateTime.Now.ToString("yyyyMMddHHmmssfff", CultureInfo.InvariantCulture) + rnd.Next(1, 99).ToString("00");
         }
 
         public static string GenerateReferenciaAnuncios(string isocode)
         {
             Random rnd = new Random();
 
-            DateTime _date = DateTime.Now;
-
-            string referencia = isocode.ToUpper() + _date.ToString("yyyyMMddHHmmssfff", CultureInfo.InvariantCulture) + rnd.Next(100, 999).ToString();
-
-            return referencia;
+            return isocode.ToUpper() + DateTime.Now.ToString("yyyyMMddHHmmssfff", CultureInfo.InvariantCulture) + rnd.Next(100, 999).ToString();
         }
 
         public static string GenerateReferenciaProfissional()
         {
             Random rnd = new Random();
 
-            string referencia = rnd.Next(1000000, 9999999).ToString();
-
-            return referencia;
+            return rnd.Next(1000000, 9999999).ToString();
         }
 
         public static RegionInfo GetCurrency(string code)
@@ -335,7 +314,6 @@ namespace Project.Repositories.auxCode
         public static string GetTodayDateFormatted()
         {
             DateTime _hoje = DateTime.Now;
-            string _data = "";
 
             string _year = _hoje.Year.ToString();
             string _month = _hoje.Month < 10 ? "0" + _hoje.Month.ToString() : _hoje.Month.ToString();
@@ -343,41 +321,24 @@ namespace Project.Repositories.auxCode
             string _hour = _hoje.Hour < 10 ? "0" + _hoje.Hour.ToString() : _hoje.Hour.ToString();
             string _min = _hoje.Minute < 10 ? "0" + _hoje.Minute.ToString() : _hoje.Minute.ToString();
 
-            _data = _year + "-" + _month + "-" + _day + " " + _hour + ":" + _min;
-
-
-            return _data;
+            return _year + "-" + _month + "-" + _day + " " + _hour + ":" + _min;
         }
 
         public static string GetDateFormatted(DateTime date)
         {
-            DateTime _hoje = date;
-            string _data = "";
+            string _year = date.Year.ToString();
+            string _month = date.Month < 10 ? "0" + date.Month.ToString() : date.Month.ToString();
+            string _day = date.Day < 10 ? "0" + date.Day.ToString() : date.Day.ToString();
 
-            string _year = _hoje.Year.ToString();
-            string _month = _hoje.Month < 10 ? "0" + _hoje.Month.ToString() : _hoje.Month.ToString();
-            string _day = _hoje.Day < 10 ? "0" + _hoje.Day.ToString() : _hoje.Day.ToString();
-            string _hour = _hoje.Hour < 10 ? "0" + _hoje.Hour.ToString() : _hoje.Hour.ToString();
-            string _min = _hoje.Minute < 10 ? "0" + _hoje.Minute.ToString() : _hoje.Minute.ToString();
-
-            _data = _year + "-" + _month + "-" + _day;
-
-
-            return _data;
+            return _year + "-" + _month + "-" + _day;
         }
 
         public static string GetTimeFormatted(DateTime date)
         {
-            DateTime _hoje = date;
-            string _data = "";
+            string _hour = date.Hour < 10 ? "0" + date.Hour.ToString() : date.Hour.ToString();
+            string _min = date.Minute < 10 ? "0" + date.Minute.ToString() : date.Minute.ToString();
 
-            string _hour = _hoje.Hour < 10 ? "0" + _hoje.Hour.ToString() : _hoje.Hour.ToString();
-            string _min = _hoje.Minute < 10 ? "0" + _hoje.Minute.ToString() : _hoje.Minute.ToString();
-
-            _data = _hour + ":" + _min;
-
-
-            return _data;
+            return _hour + ":" + _min;
         }
 
         public static string GetDateTimeFormatted(DateTime? date)
@@ -386,19 +347,15 @@ namespace Project.Repositories.auxCode
             {
                 return string.Empty;
             }
-            DateTime _hoje = date.GetValueOrDefault();
-            string _data = "";
+            DateTime _date = date.GetValueOrDefault();
 
-            string _year = _hoje.Year.ToString();
-            string _month = _hoje.Month < 10 ? "0" + _hoje.Month.ToString() : _hoje.Month.ToString();
-            string _day = _hoje.Day < 10 ? "0" + _hoje.Day.ToString() : _hoje.Day.ToString();
-            string _hour = _hoje.Hour < 10 ? "0" + _hoje.Hour.ToString() : _hoje.Hour.ToString();
-            string _min = _hoje.Minute < 10 ? "0" + _hoje.Minute.ToString() : _hoje.Minute.ToString();
+            string _year = _date.Year.ToString();
+            string _month = _date.Month < 10 ? "0" + _date.Month.ToString() : _date.Month.ToString();
+            string _day = _date.Day < 10 ? "0" + _date.Day.ToString() : _date.Day.ToString();
+            string _hour = _date.Hour < 10 ? "0" + _date.Hour.ToString() : _date.Hour.ToString();
+            string _min = _date.Minute < 10 ? "0" + _date.Minute.ToString() : _date.Minute.ToString();
 
-            _data = _year + "-" + _month + "-" + _day + " " + _hour + ":" + _min;
-
-
-            return _data;
+            return _year + "-" + _month + "-" + _day + " " + _hour + ":" + _min;
         }
 
         public static bool emailIsValid(string email)

@@ -167,7 +167,6 @@ namespace Callevel.dal.Repositories.members
         public bool UserIsInGroup(string role)
         {
 
-            List<string> grps = new List<string>();
             bool valida = false;
 
             if (HttpContext.Current.User.Identity.IsAuthenticated)
@@ -195,19 +194,13 @@ namespace Callevel.dal.Repositories.members
         public List<string> GetGroupsByUser(string username)
         {
 
-            List<string> grps = new List<string>();
-
-            grps = Roles.GetRolesForUser(username).ToList();
-
-            return grps;
+            return Roles.GetRolesForUser(username).ToList();
 
         }
 
         public IMember NewMember(string username, string email, string name, string role)
         {
-            IMember memberUser = _memberService.CreateMember(username, email, name, role);
-
-            return memberUser;
+            return _memberService.CreateMember(username, email, name, role);
 
         }
 
