@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Site.Tests
 {
-    /// <summary>The back office's jobs on HelpersController, over the stand-in's seed (utente 1114, guardian 2600, physio 1280).</summary>
+    /// <summary>The back office's actions on HelpersController, over the stand-in's seed (utente 1114, guardian 2600, physio 1280).</summary>
     public class BackOfficeTests
     {
         readonly HelpersController helpers = new HelpersController();

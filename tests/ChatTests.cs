@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Site.Tests
 {
-    /// <summary>The jobs that keep their data in the AdcEntities database (MariaDB).</summary>
+    /// <summary>The actions that keep their data in the AdcEntities database (MariaDB).</summary>
     public class ChatTests
     {
         readonly HelpersController helpers = new HelpersController();

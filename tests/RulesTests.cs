@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Site.Tests
 {
-    /// <summary>The rules the jobs rest on: passwords, names, dates, currencies, text checks, node creation.</summary>
+    /// <summary>The rules the site's actions rest on: passwords, names, dates, currencies, text checks, node creation.</summary>
     public class RulesTests
     {
         [Fact]
